@@ -1,0 +1,9 @@
+using System;
+
+namespace TACPCALibrary
+{
+    public interface IPCADataReader
+    {
+        float[,] GetData(PCADataRow[] files, PCAOptions options, Action<double> progressChanged);
+    }
+}
