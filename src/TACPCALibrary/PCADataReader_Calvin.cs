@@ -3,6 +3,7 @@ using System;
 using System.Linq;
 using System.IO;
 using System.Collections.Generic;
+using TACLibrary;
 using TACLibrary.Calvin;
 
 namespace TACPCALibrary
@@ -172,7 +173,7 @@ namespace TACPCALibrary
 
         Array.Sort<VarianceDataRow>(varianceRows, VarianceComparer.Comparer);
         double progress = 0;
-        while (rowOffset < rowCount - 1)
+        while (rowOffset < rowCount)
         {
           int rowLength = maxNumDataPoints;
           if (rowOffset + rowLength > rowCount)

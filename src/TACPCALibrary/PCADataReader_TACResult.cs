@@ -111,7 +111,7 @@ namespace TACPCALibrary
 
         Array.Sort<VarianceDataRow>(varianceRows, VarianceComparer.Comparer);
         double progress = 0;
-        while (rowOffset < rowCount - 1)
+        while (rowOffset < rowCount)
         {
           int rowLength = maxNumDataPoints;
           if (rowOffset + rowLength > rowCount)

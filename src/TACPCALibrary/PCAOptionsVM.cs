@@ -16,7 +16,7 @@ namespace TACPCALibrary
     public PCAOptionsVM(PCAOptions options, PCADataType dataType)
       : base("PCA Options", new Size(350, 230), new DialogWindowOptions(DialogButton.OKCancel, null, false, true, false, true, true, true))
     {
-      this.HasCELOption = dataType == PCADataType.Text || dataType == PCADataType.TACResult_CEL;
+      this.HasCELOption = dataType == PCADataType.CEL || dataType == PCADataType.Text || dataType == PCADataType.TACResult_CEL;
       this.HasCHPOption = dataType == PCADataType.CHP || dataType == PCADataType.TACResult_CHP;
 
       this._mode = options.Mode;

@@ -2,7 +2,6 @@ using System.Windows;
 using System.Windows.Controls;
 using TACResources;
 using TACResources.ViewModels;
-using TACResources.ViewModels.Math;
 using TACLibrary.Config;
 
 namespace TACPCALibrary

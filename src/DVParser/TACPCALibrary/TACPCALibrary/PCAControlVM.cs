@@ -458,7 +458,7 @@ namespace TACPCALibrary
 			for (int i = 0; i < rows.Length; ++i) { rows[i] = arr[i].Item1; pcaRows[i] = arr[i].Item2; }
 
 			PCADataType dataType = pcaRows[0].DataType;
-			if (dataType == PCADataType.CEL || dataType == PCADataType.CHP || dataType == PCADataType.TACResult_CHP)
+			if (dataType == PCADataType.CEL || dataType == PCADataType.CHP || dataType == PCADataType.TACResult_CHP || dataType == PCADataType.TACResult_CEL)
 			{
 				IPCADataReader reader;
 				int maxDataPoints;

@@ -1,0 +1,7 @@
+namespace TACLibrary.Table
+{
+    public enum TableColumnType
+    {
+        Default
+    }
+}

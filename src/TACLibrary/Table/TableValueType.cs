@@ -1,0 +1,8 @@
+namespace TACLibrary.Table
+{
+    public enum TableValueType
+    {
+        String,
+        Count
+    }
+}

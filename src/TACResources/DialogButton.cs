@@ -1,0 +1,8 @@
+namespace TACResources
+{
+    public enum DialogButton
+    {
+        OK,
+        OKCancel
+    }
+}

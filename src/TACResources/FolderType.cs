@@ -1,0 +1,8 @@
+namespace TACResources
+{
+    // The kinds of folder whose last use the save dialogs remember.
+    public enum FolderType
+    {
+        PerfFiles
+    }
+}

@@ -1,0 +1,7 @@
+namespace TACResources.Table
+{
+    public enum ColumnSortDirection
+    {
+        None
+    }
+}
