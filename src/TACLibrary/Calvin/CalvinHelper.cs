@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using Affymetrix.Data.Calvin;
 
 namespace TACLibrary.Calvin
@@ -76,63 +77,19 @@ namespace TACLibrary.Calvin
         // column of the first set that has one. Linear unless a "...quantification-scale" parameter is "log2".
         public static void GetSignalDatasetInfo(CalvinData calvinData, out string dataGroupName, out string dataSetName, out string columnName, out bool isLinear)
         {
-            dataGroupName = null;
-            dataSetName = null;
-            columnName = null;
-
-            string firstGroupName = null;
-            string firstSetName = null;
-            string firstColumnName = null;
-
-            foreach (CalvinDataGroup group in calvinData.DataGroups)
+            var floatColumns = calvinData.DataGroups
+                .SelectMany(g => g.DataSets.SelectMany(d => d.Columns
+                    .Where(c => c.Type == ColumnType.Float)
+                    .Select(c => new { Group = g.Name, Set = d.Name, Column = c.Name })))
+                .ToList();
+            var signal = floatColumns.FirstOrDefault(c => c.Column == "Signal" || c.Column == "Quantification") ?? floatColumns.FirstOrDefault();
+            if (signal == null)
             {
-                foreach (CalvinDataSet dataSet in group.DataSets)
-                {
-                    foreach (Column column in dataSet.Columns)
-                    {
-                        if (column.Type != ColumnType.Float)
-                        {
-                            continue;
-                        }
-
-                        if (column.Name == "Signal" || column.Name == "Quantification")
-                        {
-                            dataGroupName = group.Name;
-                            dataSetName = dataSet.Name;
-                            columnName = column.Name;
-                            break;
-                        }
-
-                        if (firstColumnName == null)
-                        {
-                            firstGroupName = group.Name;
-                            firstSetName = dataSet.Name;
-                            firstColumnName = column.Name;
-                        }
-                    }
-
-                    if (columnName != null)
-                    {
-                        break;
-                    }
-                }
-
-                if (columnName != null)
-                {
-                    break;
-                }
+                throw new InvalidDataException("The file has no data set with a float column of signals.");
             }
-
-            if (columnName == null)
-            {
-                if (firstColumnName == null)
-                {
-                    throw new InvalidDataException("The file has no data set with a float column of signals.");
-                }
-                dataGroupName = firstGroupName;
-                dataSetName = firstSetName;
-                columnName = firstColumnName;
-            }
+            dataGroupName = signal.Group;
+            dataSetName = signal.Set;
+            columnName = signal.Column;
 
             isLinear = true;
             foreach (KeyValuePair<string, string> parameter in calvinData.Parameters)
