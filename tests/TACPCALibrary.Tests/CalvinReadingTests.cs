@@ -47,6 +47,32 @@ namespace TACPCALibrary.Tests
         }
 
         [Fact]
+        public void ImportOfAnotherTypeThatAcceptsNoFileEmptiesTheTable()
+        {
+            var table = new PCATableVM();
+            table.AddCELFiles(new[] { Cel("A", new[] { 1f }).FilePath, Cel("B", new[] { 2f }).FilePath });
+
+            table.AddCHPFiles(new string[0]);
+
+            Assert.Equal(0, table.PCARowCount);
+            Assert.Empty(table.Collection);
+        }
+
+        [Fact]
+        public void RemoveSelectedKeepsTheUnselectedRowsAndTheirIndexes()
+        {
+            var table = new PCATableVM();
+            table.AddCELFiles(new[] { "A", "B", "C", "D" }.Select(n => Cel(n, new[] { 1f }).FilePath).ToArray());
+            table.Collection.Select(table.Collection.Where(r => r.ID == "A.CEL" || r.ID == "C.CEL"));
+
+            table.RemoveSelectedCommand.Execute(null);
+
+            Assert.Equal(new[] { "B.CEL", "D.CEL" }, table.PCARows.Select(r => r.ID));
+            Assert.Equal(new[] { "B.CEL", "D.CEL" }, table.Collection.Select(r => r.ID));
+            Assert.All(table.Collection, r => Assert.Equal(r.ID, table.PCARows[r.RowIndex].ID));
+        }
+
+        [Fact]
         public void DistributedReadingPicksEvenlySpacedProbesAsLog2()
         {
             var intensities = Enumerable.Range(0, 11).Select(i => (float)Math.Pow(2, i)).ToArray();

@@ -209,7 +209,10 @@ namespace TACPCALibrary
             try
             {
                 if (this.PCARows.Any(c => c.DataType != dataType))
+                {
                     this.PCARows = new List<PCADataRow>();
+                    changed = true;
+                }
 
                 var rows = new List<PCADataRow>();
                 var badFiles = new List<string>();
