@@ -155,7 +155,7 @@ namespace TACPCALibrary
             rowCount = cp.GetDataSetRowCount(dataGroupName, dataSetName);
             if (rowCount <= 0)
               throw new Exception("There are no rows in the file.");
-            maxNumDataPoints = Math.Min(maxNumDataPoints, (int)rowCount);
+            maxNumDataPoints = maxNumDataPoints <= 0 ? (int)rowCount : Math.Min(maxNumDataPoints, (int)rowCount);
           }
 
           var cursor = cp.OpenDataSet(dataGroupName, dataSetName, false, (uint)maxNumDataPoints, false);

@@ -37,7 +37,7 @@ namespace TACPCALibrary
         int probesetCount = rowReader.ProbesetCount;
 
         float[,] allIntensityData = null;
-        if (maxNumDataPoints > probesetCount)
+        if (maxNumDataPoints <= 0 || maxNumDataPoints > probesetCount)
           maxNumDataPoints = probesetCount;
 
         allIntensityData = new float[files.Length, maxNumDataPoints];
@@ -100,7 +100,7 @@ namespace TACPCALibrary
       {
         int rowCount = rowReader.ProbesetCount;
 
-        if (maxNumDataPoints > rowCount)
+        if (maxNumDataPoints <= 0 || maxNumDataPoints > rowCount)
           maxNumDataPoints = rowCount;
         
         int rowOffset = 0;

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Threading.Tasks;
 using Affymetrix.Data.Calvin;
 using TACPCALibrary;
 using Xunit;
@@ -102,6 +103,12 @@ namespace TACPCALibrary.Tests
 
             var weighted = new PCADataReader_CEL().GetData(files, Options(PCAMode.Variance, 3, multipleByVariance: true), null);
             Assert.Equal(new float[,] { { 0, 0, 0.25f }, { 2000, 16, 0.5f } }, weighted);
+
+            // zero data points means all of them, as in distributed mode
+            var all = Task.Run(() => new PCADataReader_CEL().GetData(files, Options(PCAMode.Variance, 0), null));
+            Assert.True(all.Wait(TimeSpan.FromSeconds(10)), "reading with zero data points did not end");
+            Assert.Equal(7, all.Result.GetLength(1));
+            Assert.Equal(20f, all.Result[1, 0]);
         }
 
         [Fact]

@@ -74,13 +74,13 @@ namespace TACPCALibrary
 
         public ITableColumn GetColumn(ColumnIdentifier colID, bool inverse)
         {
-            var colInfo = GetColumnInfo(colID);
+            var colInfo = GetColumnInfo(colID, true);
             return GetColumn(colInfo, inverse);
         }
 
         public ITableColumn<T> GetColumn<T>(ColumnIdentifier colID, bool inverse)
         {
-            var colInfo = GetColumnInfo(colID);
+            var colInfo = GetColumnInfo(colID, true);
             return GetColumn<T>(colInfo, inverse);
         }
 

@@ -26,10 +26,10 @@ namespace TACPCALibrary
 
                 // header
                 var header = parser.ReadFields();
-                while (header.Length > 0 && header[0].StartsWith("#"))
+                while (header?.Length > 0 && header[0].StartsWith("#"))
                     header = parser.ReadFields();
 
-                if (header.Length < 2)
+                if (header == null || header.Length < 2)
                     throw new Exception("Invalid Header");
 
                 rows = new List<PCADataRow_Text>(header.Length - 1);
