@@ -27,7 +27,7 @@ namespace TACPCALibrary.Utilities3D
 
         #region Events
 
-        public delegate void CoordinateGridSizeChangedHandler(double x, double y, double z);
+        public delegate void CoordinateGridSizeChangedHandler(Viewport3D viewport, double x, double y, double z);
 
         public static event CoordinateGridSizeChangedHandler OnCoordinateGridSizeChanged;
 
@@ -128,7 +128,7 @@ namespace TACPCALibrary.Utilities3D
 
             if (OnCoordinateGridSizeChanged != null)
             {
-                OnCoordinateGridSizeChanged(maxX, maxY, maxZ);
+                OnCoordinateGridSizeChanged(viewport, maxX, maxY, maxZ);
             }
         }
 

@@ -203,12 +203,20 @@ namespace TACPCALibrary.BubbleChart
             {
                 mainViewport.Camera = _viewModel.Camera;
             }
+            ObjectsGenerator.OnCoordinateGridSizeChanged -= _objectsGenerator_OnCoordinateGridSizeChanged;
+            ObjectsGenerator.OnCoordinateGridSizeChanged += _objectsGenerator_OnCoordinateGridSizeChanged;
             DefaultView();
         }
 
-        private void _objectsGenerator_OnCoordinateGridSizeChanged(double XSise, double YSise, double ZSise)
+        // the static event would keep an unloaded chart alive: Loaded subscribes again
+        private void UserControl_Unloaded(object sender, RoutedEventArgs e)
         {
-            if (_xSize != XSise || _ySize != YSise || _zSize != ZSise)
+            ObjectsGenerator.OnCoordinateGridSizeChanged -= _objectsGenerator_OnCoordinateGridSizeChanged;
+        }
+
+        private void _objectsGenerator_OnCoordinateGridSizeChanged(Viewport3D viewport, double XSise, double YSise, double ZSise)
+        {
+            if (viewport == mainViewport && (_xSize != XSise || _ySize != YSise || _zSize != ZSise))
             {
                 _xSize = XSise;
                 _ySize = YSise;
@@ -218,7 +226,7 @@ namespace TACPCALibrary.BubbleChart
                     _canvasElements[_xyzLabels[0]] =
                         new Point3D((_xSize > 1 ? _xSize : 1) + 1, 0, 0);
                     _canvasElements[_xyzLabels[1]] =
-                        new Point3D(0, (_ySize > 1 ? _ySize : 1) - 0.1, 0);
+                        new Point3D(0, (_ySize > 1 ? _ySize : 1) + 0.1, 0);
                     _canvasElements[_xyzLabels[2]] =
                         new Point3D(0, 0, (_zSize > 1 ? _zSize : 1) + 1);
                 }
@@ -646,7 +654,7 @@ namespace TACPCALibrary.BubbleChart
         {
             try
             {
-                ((BubbleChart)DependencyObjParam).BubbleColor = (Color)e.NewValue;
+                ((BubbleChart)DependencyObjParam).BubbleColor = (Color?)e.NewValue;
             }
             catch (Exception exception)
             {
@@ -686,7 +694,11 @@ namespace TACPCALibrary.BubbleChart
             }
         }
 
-        public Color? BubbleColor { get; set; }
+        public Color? BubbleColor
+        {
+            get { return (Color?)GetValue(BubbleColorProperty); }
+            set { SetValue(BubbleColorProperty, value); }
+        }
 
         public bool DrawGrids
         {
