@@ -95,7 +95,7 @@ namespace TACPCALibrary.BubbleChart
             "ObjectMouseEnter", RoutingStrategy.Bubble, typeof (RoutedEventHandler), typeof (BubbleChart));
 
         public static readonly RoutedEvent ObjectMouseLeaveEvent = EventManager.RegisterRoutedEvent(
-            "ObjectMoObjectMouseLeaveuseEnter", RoutingStrategy.Bubble, typeof (RoutedEventHandler), typeof (BubbleChart));
+            "ObjectMouseLeave", RoutingStrategy.Bubble, typeof (RoutedEventHandler), typeof (BubbleChart));
         #endregion
 
         Dictionary<FrameworkElement, Point3D> _canvasElements = new Dictionary<FrameworkElement, Point3D>();
@@ -106,7 +106,7 @@ namespace TACPCALibrary.BubbleChart
         {
             InitializeComponent();
             _viewModel = new ViewModel(this);
-            _viewModel.CameraTypeChanged += _viewModel_CameraTypeChanged; ;
+            _viewModel.CameraTypeChanged += _viewModel_CameraTypeChanged;
             this.DataContext = _viewModel;
             ObjectsGenerator.OnCoordinateGridSizeChanged +=
                 new ObjectsGenerator.CoordinateGridSizeChangedHandler(
@@ -214,13 +214,13 @@ namespace TACPCALibrary.BubbleChart
             ObjectsGenerator.OnCoordinateGridSizeChanged -= _objectsGenerator_OnCoordinateGridSizeChanged;
         }
 
-        private void _objectsGenerator_OnCoordinateGridSizeChanged(Viewport3D viewport, double XSise, double YSise, double ZSise)
+        private void _objectsGenerator_OnCoordinateGridSizeChanged(Viewport3D viewport, double xSize, double ySize, double zSize)
         {
-            if (viewport == mainViewport && (_xSize != XSise || _ySize != YSise || _zSize != ZSise))
+            if (viewport == mainViewport && (_xSize != xSize || _ySize != ySize || _zSize != zSize))
             {
-                _xSize = XSise;
-                _ySize = YSise;
-                _zSize = ZSise;
+                _xSize = xSize;
+                _ySize = ySize;
+                _zSize = zSize;
                 if (_xyzLabels.Count == 3)
                 {
                     _canvasElements[_xyzLabels[0]] =
@@ -438,16 +438,14 @@ namespace TACPCALibrary.BubbleChart
                     ResourceUtils.IndexToColor2(idx);
                 bool elementSelection = selectionMap != null && selectionMap[i];
 
-                int numDimensions = numValues;
-
                 double x = data[i, 0]*step;
                 double y = 0;
-                if (numDimensions > 1)
+                if (numValues > 1)
                 {
                     y = data[i, 1]*step;
                 }
                 double z = 0;
-                if (numDimensions > 2)
+                if (numValues > 2)
                 {
                     z = data[i, 2]*step;
                 }
@@ -569,7 +567,7 @@ namespace TACPCALibrary.BubbleChart
             _viewModel.CameraPosition =
                 DefaultCameraPosition*factor;
             _viewModel.Target = new Vector3D(5, 5, 5);
-            _viewModel.BubbleSizeScale = 0.6;
+            _viewModel.BubbleSizeScale = ViewModel.DEFAULT_BUBBLE_SIZE_SCALE;
         }
 
         public void XYPlaneView()

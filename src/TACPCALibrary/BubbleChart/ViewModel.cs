@@ -152,7 +152,7 @@ namespace TACPCALibrary.BubbleChart
 
         #region bubble size -------------------------------------------------------------------------
         internal double BubbleSize = 0.5;
-        private double _bubbleSizeScale = 0.6;
+        private double _bubbleSizeScale = DEFAULT_BUBBLE_SIZE_SCALE;
         #endregion
 
         #endregion ==================================================================================
