@@ -195,7 +195,7 @@ namespace TACPCALibrary
           }
         }        
 
-        if (options.MultipleByVariance)
+        if (options.MultiplyByVariance)
         {
           foreach (var r in varianceRows)
           {

@@ -14,15 +14,15 @@ namespace TACPCALibrary
     public PCAMode Mode { get; set; }
     public int MaxDataPoints_CEL { get; set; }
     public int MaxDataPoints_CHP { get; set; }
-    public bool MultipleByVariance { get; set; }
+    public bool MultiplyByVariance { get; set; }
     public bool EnsureLogScale { get; set; }
 
-    public PCAOptions(PCAMode mode, int maxDataPointsCEL, int maxDataPointsCHP, bool multipleByVariance, bool ensureLogScale)
+    public PCAOptions(PCAMode mode, int maxDataPointsCEL, int maxDataPointsCHP, bool multiplyByVariance, bool ensureLogScale)
     {
       this.Mode = mode;
       this.MaxDataPoints_CEL = maxDataPointsCEL;
       this.MaxDataPoints_CHP = maxDataPointsCHP;
-      this.MultipleByVariance = multipleByVariance;
+      this.MultiplyByVariance = multiplyByVariance;
       this.EnsureLogScale = ensureLogScale;
     }
 
@@ -31,7 +31,7 @@ namespace TACPCALibrary
       this.Mode = PCAMode.Distributed;
       this.MaxDataPoints_CEL = 15000;
       this.MaxDataPoints_CHP = 5000;
-      this.MultipleByVariance = false;
+      this.MultiplyByVariance = false;
       this.EnsureLogScale = false;
     }
 
@@ -42,7 +42,7 @@ namespace TACPCALibrary
         this.Mode.ToString(),
         this.MaxDataPoints_CEL.ToString(CultureInfo.InvariantCulture),
         this.MaxDataPoints_CHP.ToString(CultureInfo.InvariantCulture),
-        this.MultipleByVariance.ToString(),
+        this.MultiplyByVariance.ToString(),
         this.EnsureLogScale.ToString()
       });
       return Utils.EncodeBytes(Encoding.UTF8.GetBytes(text));
@@ -58,16 +58,16 @@ namespace TACPCALibrary
           PCAMode mode;
           int maxCEL;
           int maxCHP;
-          bool multipleByVariance;
+          bool multiplyByVariance;
           bool ensureLogScale;
           if (parts.Length == 5
             && Enum.TryParse<PCAMode>(parts[0], out mode)
             && int.TryParse(parts[1], NumberStyles.Integer, CultureInfo.InvariantCulture, out maxCEL)
             && int.TryParse(parts[2], NumberStyles.Integer, CultureInfo.InvariantCulture, out maxCHP)
-            && bool.TryParse(parts[3], out multipleByVariance)
+            && bool.TryParse(parts[3], out multiplyByVariance)
             && bool.TryParse(parts[4], out ensureLogScale))
           {
-            return new PCAOptions(mode, maxCEL, maxCHP, multipleByVariance, ensureLogScale);
+            return new PCAOptions(mode, maxCEL, maxCHP, multiplyByVariance, ensureLogScale);
           }
         }
       }

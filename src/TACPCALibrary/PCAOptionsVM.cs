@@ -22,7 +22,7 @@ namespace TACPCALibrary
       this._mode = options.Mode;
       this._maxCEL = options.MaxDataPoints_CEL.ToString();
       this._maxCHP = options.MaxDataPoints_CHP.ToString();
-      this._multipleByVariance = options.MultipleByVariance;
+      this._multiplyByVariance = options.MultiplyByVariance;
       this._ensureLogScale = options.EnsureLogScale;
       this.DefaultCommand = new GenericCommand(SetToDefault);
       this.ShowAdvanceOptions = TACLibrary.Config.ConfigService.Instance.GetConfigValueBool("ShowAdvancePCAOptions", null, false);
@@ -34,7 +34,7 @@ namespace TACPCALibrary
       this.Mode = options.Mode;
       this.MaxCEL = options.MaxDataPoints_CEL.ToString();
       this.MaxCHP = options.MaxDataPoints_CHP.ToString();
-      this.MultipleByVariance = options.MultipleByVariance;
+      this.MultiplyByVariance = options.MultiplyByVariance;
       this.EnsureLogScale = options.EnsureLogScale;
     }
 
@@ -104,20 +104,20 @@ namespace TACPCALibrary
       get { return _modes; }
     }
 
-    private bool _multipleByVariance;
-    public bool MultipleByVariance
+    private bool _multiplyByVariance;
+    public bool MultiplyByVariance
     {
-      get { return _multipleByVariance; }
+      get { return _multiplyByVariance; }
       set
       {
-        SetField(ref _multipleByVariance, value, "MultipleByVariance");
+        SetField(ref _multiplyByVariance, value, "MultiplyByVariance");
       }
     }
     #endregion
 
     public PCAOptions GetOptions()
     {
-      return new PCAOptions(this._mode, int.Parse(this.MaxCEL), int.Parse(this.MaxCHP), this.MultipleByVariance, this.EnsureLogScale);
+      return new PCAOptions(this._mode, int.Parse(this.MaxCEL), int.Parse(this.MaxCHP), this.MultiplyByVariance, this.EnsureLogScale);
     }
 
     #region Verification

@@ -26,9 +26,9 @@ namespace TACPCALibrary.Tests
             return new PCADataRow(name + ".CEL", PCADataType.CEL) { FilePath = file };
         }
 
-        private static PCAOptions Options(PCAMode mode, int maxDataPoints, bool multipleByVariance = false, bool ensureLogScale = false)
+        private static PCAOptions Options(PCAMode mode, int maxDataPoints, bool multiplyByVariance = false, bool ensureLogScale = false)
         {
-            return new PCAOptions(mode, maxDataPoints, maxDataPoints, multipleByVariance, ensureLogScale);
+            return new PCAOptions(mode, maxDataPoints, maxDataPoints, multiplyByVariance, ensureLogScale);
         }
 
         [Fact]
@@ -101,7 +101,7 @@ namespace TACPCALibrary.Tests
             var data = new PCADataReader_CEL().GetData(files, Options(PCAMode.Variance, 3), null);
             Assert.Equal(new float[,] { { 0, 0, 1 }, { 20, 4, 2 } }, data);
 
-            var weighted = new PCADataReader_CEL().GetData(files, Options(PCAMode.Variance, 3, multipleByVariance: true), null);
+            var weighted = new PCADataReader_CEL().GetData(files, Options(PCAMode.Variance, 3, multiplyByVariance: true), null);
             Assert.Equal(new float[,] { { 0, 0, 0.25f }, { 2000, 16, 0.5f } }, weighted);
 
             // zero data points means all of them, as in distributed mode

@@ -17,7 +17,7 @@ namespace TACPCALibrary.Tests
             Assert.Equal(PCAMode.Variance, options.Mode);
             Assert.Equal(1234, options.MaxDataPoints_CEL);
             Assert.Equal(56, options.MaxDataPoints_CHP);
-            Assert.True(options.MultipleByVariance);
+            Assert.True(options.MultiplyByVariance);
             Assert.True(options.EnsureLogScale);
         }
 
@@ -32,7 +32,7 @@ namespace TACPCALibrary.Tests
             Assert.Equal(PCAMode.Distributed, options.Mode);
             Assert.Equal(15000, options.MaxDataPoints_CEL);
             Assert.Equal(5000, options.MaxDataPoints_CHP);
-            Assert.False(options.MultipleByVariance);
+            Assert.False(options.MultiplyByVariance);
             Assert.False(options.EnsureLogScale);
         }
     }
