@@ -201,7 +201,6 @@ namespace TACPCALibrary
 					{
 						sa.Add(shapeByColumn.ColumnName);
 					}
-					int dim = PCA.Scores.GetLength(1);
 					sa.Add(PCA.XLabel);
 					sa.Add(PCA.YLabel);
 					sa.Add(PCA.ZLabel);

@@ -71,11 +71,11 @@ namespace TACPCALibrary
           }
           #endregion
 
-          uint convertDataPointsToUIntByLength = 1;
+          uint bufferRowCount = 1;
           if (dataSetRowCount == maxNumDataPoints)
-            convertDataPointsToUIntByLength = (uint)maxNumDataPoints;
+            bufferRowCount = (uint)maxNumDataPoints;
 
-          using (IDataSetCursor cursor = cp.OpenDataSet(dataGroupName, dataSetName, convertDataPointsToUIntByLength, true))
+          using (IDataSetCursor cursor = cp.OpenDataSet(dataGroupName, dataSetName, bufferRowCount, true))
           {
             var floatColumn = (Column<float>)cursor.Columns.First(c => c.Name == columnName);
             int floatColumnOffset = cursor.GetColumnOffset(floatColumn);

@@ -48,10 +48,10 @@ namespace TACPCALibrary
                     if (fields.Length != header.Length)
                         throw new Exception("Row's column count does not match Header's column count.");
 
-                    string rowMethod = fields[0];
-                    if (rowMethod.Length > 2 && rowMethod.StartsWith("A#"))
+                    string rowName = fields[0];
+                    if (rowName.Length > 2 && rowName.StartsWith("A#"))
                     {
-                        var attrKey = rowMethod.Substring(2);
+                        var attrKey = rowName.Substring(2);
 
                         for (int i = 1; i < header.Length; i++)
                         {
